@@ -14,12 +14,12 @@ using System.Linq;
 using System.Globalization;
 using Microsoft.Win32;
 using IXVEVO.ProfileService.Models;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.Common.SystemInformation;
-using HP.SupportFramework.Common.Security;
+using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.SystemInformation;
+using IXVEVO.SupportFramework.Common.Security;
 using IXVEVO.SupportAssistant.Engine.Utils;
-using HP.SupportFramework.Common.AppProperties;
-using HP.SupportFramework.Common;
+using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common;
 using System.Diagnostics.Eventing.Reader;
 using System.Collections.Generic;
 
@@ -416,8 +416,8 @@ namespace LordaRix
 
                     if (File.Exists(targetfilepath))
                     {
-                        string dllName = "HP.SupportFramework.ServiceManager";
-                        string nameSpaceAndClassName = "HP.SupportFramework.ServiceManager.Interfaces.ServiceInterface";
+                        string dllName = "IXVEVO.SupportFramework.ServiceManager";
+                        string nameSpaceAndClassName = "IXVEVO.SupportFramework.ServiceManager.Interfaces.ServiceInterface";
 
                         object objInitCache = DynamicInvoke.Invoke(dllName, nameSpaceAndClassName, "Instance", null, null, false, false);
 
@@ -510,8 +510,8 @@ namespace LordaRix
                     }
                 }
 
-                string registrationdll = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath", null, null, true, true).ToString() + @"\" + "HP.SupportAssistant.Engine.dll";
-                string RegistrationClass = "HP.SupportAssistant.Engine.Contact.RegistrationInfo";
+                string registrationdll = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath", null, null, true, true).ToString() + @"\" + "IXVEVO.SupportAssistant.Engine.dll";
+                string RegistrationClass = "IXVEVO.SupportAssistant.Engine.Contact.RegistrationInfo";
                 object objRegistration = DynamicInvoke.Invoke(registrationdll, RegistrationClass, "Load", null, null, false, false);
 
                 if (objRegistration != null)
@@ -707,9 +707,9 @@ namespace LordaRix
             xmlDoc.XmlResolver = null;
             try
             {
-                string fullpath = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath", null, null, true, true).ToString();
-                string UILanguage = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "UILanguage", null, null, true, true).ToString();
-                string Locale = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Locale", null, null, true, true).ToString();
+                string fullpath = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath", null, null, true, true).ToString();
+                string UILanguage = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "UILanguage", null, null, true, true).ToString();
+                string Locale = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Locale", null, null, true, true).ToString();
                 string hpscuifilepath = fullpath + "Resources\\Translations\\" + UILanguage + "\\" + "localize_" + Locale + ".xml";
                 if (!System.IO.File.Exists(hpscuifilepath))
                 {
@@ -1292,7 +1292,7 @@ namespace LordaRix
         {
             get
             {
-                return "SOFTWARE\\" + Set64BitPath() + "HP\\";
+                return "SOFTWARE\\" + Common.Set64BitPath() + "HP\\";
             }
         }
 
@@ -1366,7 +1366,7 @@ namespace LordaRix
             #region Get LC and CC
             try
             {
-                LC = LordaRix.Actions.RegURL.UILanguageFromThread;
+                LC = Common.UILanguageFromThread;
                 LC = LC.Substring(0, 2);
             }
             catch (Exception e)
@@ -1491,7 +1491,7 @@ namespace LordaRix
                         return true;
                     break;
                 case "pl":
-                    if (CC == "193")
+                    if (CC == "191")
                         return true;
                     break;
                 case "pt":
@@ -1763,7 +1763,7 @@ namespace LordaRix
             try
             {
                 string dateStr = string.Empty;
-                RegistryKey hpsfWarrantyKey = Registry.LocalMachine.OpenSubKey("Software\\" + Set64BitPath() + "HP\\HPActiveSupport\\HPSF\\Warranty");
+                RegistryKey hpsfWarrantyKey = Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "HP\\HPActiveSupport\\HPSF\\Warranty");
 
                 if ((string)hpsfWarrantyKey.GetValue("WSD") != null)
                 {
@@ -1946,7 +1946,7 @@ namespace LordaRix
                 case "iswindiaguwpexist":
                     try
                     {
-                        string regkey_hpactivesupportpath = "Software\\" + Set64BitPath() + "HP\\HPActiveSupport";
+                        string regkey_hpactivesupportpath = "Software\\" + Common.Set64BitPath() + "HP\\HPActiveSupport";
                         RegistryKey key = Registry.LocalMachine.OpenSubKey(regkey_hpactivesupportpath, true);
                         if (key == null)
                         {
@@ -2076,7 +2076,7 @@ namespace LordaRix
                         if (Location == "US")
                         {
                             string productAudience = string.Empty;
-                            RegistryKey sysInfoKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + Set64BitPath() + "HP\\HPActiveSupport\\Devices");
+                            RegistryKey sysInfoKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + Common.Set64BitPath() + "HP\\HPActiveSupport\\Devices");
                             if (sysInfoKey != null)
                             {
                                 object objProductAudience = sysInfoKey.GetValue("ProductAudience");
@@ -2138,7 +2138,7 @@ namespace LordaRix
                             try
                             {
 
-                                if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpaudiocheckpath))
+                                if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpaudiocheckpath))
                                 {
                                     if (DebugLog.IsDebug)
                                     {
@@ -2181,7 +2181,7 @@ namespace LordaRix
                         }
                         try
                         {
-                            if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpprintspoolerpath))
+                            if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpprintspoolerpath))
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -2216,7 +2216,7 @@ namespace LordaRix
                         }
                         try
                         {
-                            if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(ipgprintscandoctorpath))
+                            if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(ipgprintscandoctorpath))
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -2251,7 +2251,7 @@ namespace LordaRix
                         }
                         try
                         {
-                            if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hposcheckpath))
+                            if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hposcheckpath))
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -2290,7 +2290,7 @@ namespace LordaRix
                         }
                         try
                         {
-                            if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(performancetuneuppath))
+                            if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(performancetuneuppath))
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -2325,7 +2325,7 @@ namespace LordaRix
                         }
                         try
                         {
-                            if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpnetworkcheckpath))
+                            if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpnetworkcheckpath))
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -2364,7 +2364,7 @@ namespace LordaRix
                         }
                         try
                         {
-                            if (!HP.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpbatterycheckpath))
+                            if (!IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(hpbatterycheckpath))
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -3061,11 +3061,11 @@ namespace LordaRix
                 case "/hubchat":
                     try
                     {
-                        string pn = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.SystemInformation.HPSystemInformation", "ProductNumber", null, null, false, true).ToString();
+                        string pn = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.SystemInformation.HPSystemInformation", "ProductNumber", null, null, false, true).ToString();
                         string uiLang = string.Empty;
                         try
                         {
-                            uiLang = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "UILanguage", null, null, true, true).ToString();
+                            uiLang = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "UILanguage", null, null, true, true).ToString();
                         }
                         catch
                         {
@@ -3074,7 +3074,7 @@ namespace LordaRix
                         string lc = uiLang.Substring(0, uiLang.IndexOf("-"));
                         string cc = uiLang.Substring(uiLang.LastIndexOf("-") + 1, 2);
 
-                        string userlocation = DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "UserLocation", null, null, true, true).ToString();
+                        string userlocation = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "UserLocation", null, null, true, true).ToString();
                         if (!string.IsNullOrEmpty(userlocation) && userlocation.Length == 2)
                         {
                             cc = userlocation;
@@ -3108,7 +3108,7 @@ namespace LordaRix
                                 try
                                 {
                                     string pfolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                                    if ((bool)DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Is64BitSystem", null, null, true, true))
+                                    if ((bool)DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Is64BitSystem", null, null, true, true))
                                     {
                                         if (pfolder.IndexOf(" (x86)") == -1)
                                         {
@@ -3171,7 +3171,7 @@ namespace LordaRix
                                     string exepath1 = pfolder + @"\Hewlett-Packard\HP Recovery Manager\" + action;
                                     if (!File.Exists(exepath1))
                                     {
-                                        if ((bool)DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Is64BitSystem", null, null, true, true))
+                                        if ((bool)DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Is64BitSystem", null, null, true, true))
                                         {
                                             exepath1 = pfolder.IndexOf(" (x86)") > 0 ? pfolder + @"\Hewlett-Packard\HP Recovery Manager\" + action : pfolder + @" (x86)\Hewlett-Packard\HP Recovery Manager\" + action;
                                             if (!File.Exists(exepath1))
@@ -3509,7 +3509,7 @@ namespace LordaRix
             {
                 System.Globalization.DateTimeFormatInfo myDTFI = new System.Globalization.CultureInfo("en-US", true).DateTimeFormat;
 
-                RegistryKey hpwarrantyKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath", null, null, true, true).ToString() + @"HP\HPActiveSupport\HPSF\Warranty");
+                RegistryKey hpwarrantyKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath", null, null, true, true).ToString() + @"HP\HPActiveSupport\HPSF\Warranty");
                 if (hpwarrantyKey != null)
                 {
                     string bod = (string)hpwarrantyKey.GetValue("Born_On_Date", string.Empty);
@@ -3532,7 +3532,7 @@ namespace LordaRix
             {
                 System.Globalization.DateTimeFormatInfo myDTFI = new System.Globalization.CultureInfo("en-US", true).DateTimeFormat;
 
-                RegistryKey hpwarrantyKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath", null, null, true, true).ToString() + @"HP\HPActiveSupport\HPSF\Warranty");
+                RegistryKey hpwarrantyKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath", null, null, true, true).ToString() + @"HP\HPActiveSupport\HPSF\Warranty");
                 if (hpwarrantyKey != null)
                 {
                     string warrantyEndDate = (string)hpwarrantyKey.GetValue("CED", string.Empty);

@@ -44,7 +44,7 @@ namespace LordaRix.Actions
         {
             try
             {
-                string prodLine = (string)Registry.LocalMachine.OpenSubKey("Software\\" + PathHelper.set64BitPath() + "Velvito-Calmelix\\HPActiveSupport").GetValue("ProductLine", "");
+                string prodLine = (string)Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "Velvito-Calmelix\\HPActiveSupport").GetValue("ProductLine", "");
 
                 if (prodLine.ToLower().Contains("TouchSmart".ToLower()))
                     return "6J";
@@ -87,7 +87,7 @@ namespace LordaRix.Actions
                     string tmpPath = string.Empty;
                     try
                     {
-                        tmpPath = (string)Registry.LocalMachine.OpenSubKey("Software\\" + PathHelper.set64BitPath() + "IXVEVO\\IXVEVO Documentation").GetValue("Open", string.Empty);
+                        tmpPath = (string)Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "IXVEVO\\IXVEVO Documentation").GetValue("Open", string.Empty);
                     }
                     catch { }
 
