@@ -1,5 +1,6 @@
 // Stand-in for the support framework's service manager: keeps secrets with Windows' data protection
-// (DPAPI, machine scope): named strings under the HPSA key's Protected subkey, and encrypted files
+// (DPAPI, user scope: under Mono the key lives in $HOME/.config/.mono/keypairs, where machine scope would
+// write below /usr/share): named strings under the Protected key that AWS reads, and encrypted files
 // such as the user's Profile.json.
 using System;
 using System.IO;
@@ -14,6 +15,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
 {
     public class ServiceInterface
     {
+        private const DataProtectionScope Scope = DataProtectionScope.CurrentUser;
         private static readonly ServiceInterface instance = new ServiceInterface();
 
         private static string ProtectedKey
@@ -28,7 +30,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
 
         public void EncryptString(string name, string value)
         {
-            byte[] secret = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.LocalMachine);
+            byte[] secret = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, Scope);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ProtectedKey))
             {
                 key.SetValue(name, Convert.ToBase64String(secret));
@@ -45,13 +47,14 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
                 {
                     return string.Empty;
                 }
-                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.LocalMachine));
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, Scope));
             }
         }
 
+        /// <summary>The text of a file encrypted with ProtectedData.Protect (user scope, no entropy).</summary>
         public string DecryptFile(string path)
         {
-            return Encoding.UTF8.GetString(ProtectedData.Unprotect(File.ReadAllBytes(path), null, DataProtectionScope.LocalMachine));
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(File.ReadAllBytes(path), null, Scope));
         }
     }
 }
