@@ -424,7 +424,7 @@ namespace LordaRix
             }
             else
             {
-                var shortcutFile = ProgramDataPath() + @"\Microsoft\Windows\Start Menu\Programs\IXVEVO Help and Support\IXVEVO PC Hardware Diagnostics Windows.lnk";
+                var shortcutFile = ProgramDataPath() + @"\Microsoft\Windows\Start Menu\Programs\HP Help and Support\HP PC Hardware Diagnostics Windows.lnk";
 
                 if (File.Exists(shortcutFile))
                 {
