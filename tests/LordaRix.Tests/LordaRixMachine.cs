@@ -66,7 +66,30 @@ namespace LordaRix.Tests
                     throw new TimeoutException("LordaRix did not end: " + string.Join(" ", args));
                 }
                 process.WaitForExit();
+                WaitForStartedPrograms();
                 return output.Result;
+            }
+        }
+
+        /// <summary>Programs started through the shell don't share the output: waits while one that inherited this machine's environment runs.</summary>
+        private void WaitForStartedPrograms()
+        {
+            string mark = "EXPLORER_LOG=" + ExplorerLog + "\0";
+            for (int wait = 0; wait < 900 && Directory.GetDirectories("/proc").Any(process => HasMark(process, mark)); wait++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        private static bool HasMark(string process, string mark)
+        {
+            try
+            {
+                return char.IsDigit(Path.GetFileName(process)[0]) && File.ReadAllText(Path.Combine(process, "environ")).Contains(mark);
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
