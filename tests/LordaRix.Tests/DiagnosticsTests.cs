@@ -16,7 +16,7 @@ namespace LordaRix.Tests
     /// under the machine's ProgramData (/usr/share under Mono) and the direct calls use this process's registry
     /// and ProgramData, so these tests share one collection.
     /// </summary>
-    [Collection("Machine")]
+    [Collection("Machine-wide files")]
     public class DiagnosticsTests : IDisposable
     {
         static readonly string Shortcut = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Microsoft\Windows\Start Menu\Programs\HP Help and Support\HP PC Hardware Diagnostics Windows.lnk";
