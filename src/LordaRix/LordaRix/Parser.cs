@@ -3184,6 +3184,11 @@ namespace LordaRix
                                             return;
                                         }
                                     }
+                                    //the program must stay inside the recovery manager's folder
+                                    if (!Path.GetFullPath(exepath1).StartsWith(Path.GetFullPath(exepath1.Substring(0, exepath1.Length - action.Length)), StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        return;
+                                    }
                                     if (LordaRix.Security.Validation.VerifyHPSignature(exepath1, "velvito-packard") ||
                                         LordaRix.Security.Validation.VerifyHPSignature(exepath1, "velvito packard") ||
                                         LordaRix.Security.Validation.VerifyHPSignature(exepath1, "hp inc"))
