@@ -15,7 +15,8 @@ namespace LordaRix.Tests
 {
     /// <summary>
     /// Test programs for the local jobs: one that records its arguments beside itself (file name + ".log") and
-    /// has a product version (started by a Windows path such as \\HP\\x.exe, it writes /HP/x.exe.log), signed by the maker, by CyberLink, by another company, and unsigned.
+    /// has a product version (started by a Windows path such as \\HP\\x.exe, it writes /HP/x.exe.log), signed by the maker, by CyberLink, by another company, and unsigned;
+    /// and the maker's copy with one byte changed after signing.
     /// </summary>
     public sealed class TestPrograms : IDisposable
     {
@@ -30,16 +31,30 @@ namespace LordaRix.Tests
         public string SignedByMaker => Signed("HP Inc.");
         public string SignedByCyberLink => Signed("CyberLink Corp.");
         public string SignedByOther => Signed("Contoso Ltd.");
+        public string DamagedByMaker => Path.Combine(Folder, "Damaged.exe");
+        private static readonly string[] Companies = { "HP Inc.", "CyberLink Corp.", "Contoso Ltd." };
 
         public TestPrograms()
         {
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Path.Combine(Folder, "Recorder.cs"), Source);
             Exec("mcs", "-out:Recorder.exe Recorder.cs");
-            foreach (string company in new[] { "HP Inc.", "CyberLink Corp.", "Contoso Ltd." })
+            foreach (string company in Companies)
             {
-                Exec("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj \"/CN={company}/O={company}\" -keyout key.pem -out cert.pem");
-                Exec("osslsigncode", $"sign -certs cert.pem -key key.pem -in Recorder.exe -out \"{Signed(company)}\"");
+                Exec("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -subj \"/CN={company}/O={company}\" -keyout key.pem -out \"{company}.pem\"");
+                Exec("osslsigncode", $"sign -certs \"{company}.pem\" -key key.pem -in Recorder.exe -out \"{Signed(company)}\"");
+            }
+            byte[] damaged = File.ReadAllBytes(SignedByMaker);
+            damaged[Encoding.GetEncoding("iso-8859-1").GetString(damaged).IndexOf(".\0l\0o\0g", StringComparison.Ordinal) + 2] = (byte)'L';
+            File.WriteAllBytes(DamagedByMaker, damaged);
+        }
+
+        /// <summary>Makes the machine (its HOME) trust the certificates the programs are signed with.</summary>
+        public void Trust(LordaRixMachine machine)
+        {
+            foreach (string company in Companies)
+            {
+                ProfileServiceHost.Run("cert-sync", $"--user \"{company}.pem\"", Folder, machine);
             }
         }
 
@@ -153,6 +168,7 @@ namespace LordaRix.Tests
         {
             string recoveryMgr = Place(@"\Hewlett-Packard\Recovery\RecoveryMgr.exe", programs.SignedByMaker);
             string program = Place(@"\Hewlett-Packard\HP Recovery Manager\HPRecovery.exe", programs.SignedByMaker);
+            programs.Trust(machine);
 
             machine.Run("/cb_RestoreDrivers");
             machine.Run("/hp_HPRecovery.exe", "5CD7Xy");
@@ -169,9 +185,16 @@ namespace LordaRix.Tests
             string byCyberLink = Place(@"\Hewlett-Packard\HP Recovery Manager\Tool.exe", programs.SignedByCyberLink);
             string byOther = Place(@"\Hewlett-Packard\HP Recovery Manager\Other.exe", programs.SignedByOther);
             string unsigned = Place(@"\Hewlett-Packard\HP Recovery Manager\Unsigned.exe", programs.Unsigned);
+            string damaged = Place(@"\Hewlett-Packard\HP Recovery Manager\Damaged.exe", programs.DamagedByMaker);
+            string byMaker = Place(@"\Hewlett-Packard\HP Recovery Manager\HPRecovery.exe", programs.SignedByMaker);
+
+            // the maker's program is not started before this PC trusts the maker's certificate
+            machine.Run("/hp_HPRecovery.exe", "5CD7Xy");
+            Assert.Null(StartedWith(byMaker));
+            programs.Trust(machine);
 
             machine.Run("/cb_Restore");
-            foreach (string program in new[] { "Tool.exe", "Other.exe", "Unsigned.exe" })
+            foreach (string program in new[] { "Tool.exe", "Other.exe", "Unsigned.exe", "Damaged.exe" })
             {
                 machine.Run("/hp_" + program, "5CD7Xy");
             }
@@ -182,6 +205,7 @@ namespace LordaRix.Tests
             Assert.Null(StartedWith(byCyberLink));
             Assert.Null(StartedWith(byOther));
             Assert.Null(StartedWith(unsigned));
+            Assert.Null(StartedWith(damaged));
 
             File.Delete(Path.Combine(machine.WorkFolder, @"\HP\HP Recovery Manager\rebecca.exe"));
             File.Delete(recoveryMgr);
