@@ -2,7 +2,7 @@
 // of the machine as XML. Batteries come from a folder in Linux's power_supply layout (one folder per
 // supply, with files type, charge_full_design/charge_full in µAh or energy_full_design/energy_full in µWh
 // with voltage_min_design in µV, model_name, serial_number), named by the environment variable
-// HPUTILS_POWER_SUPPLY, else /sys/class/power_supply. Capacities are in mAh; no such battery: no XML.
+// HPUTILS_POWER_SUPPLY, else /sys/class/power_supply. Capacities are in mWh; no such battery: no XML.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,21 +33,21 @@ namespace hputilsLib
             }
             string serialNumber = Read(battery, "serial_number");
             var info = new XElement("BatteryInfo",
-                new XElement("DesignCapacity", MilliampereHours(battery, "full_design")),
-                new XElement("LastFullChargeCapacity", MilliampereHours(battery, "full")),
+                new XElement("DesignCapacity", MilliwattHours(battery, "full_design")),
+                new XElement("LastFullChargeCapacity", MilliwattHours(battery, "full")),
                 new XElement("CTLabel", Read(battery, "model_name") + "-" + serialNumber),
                 new XElement("SerialNumber", serialNumber));
             result = "<?xml version=\"1.0\"?>" + info;
         }
 
-        private static long MilliampereHours(string battery, string name)
+        private static long MilliwattHours(string battery, string name)
         {
-            string charge = Read(battery, "charge_" + name);
-            if (charge != null)
+            string energy = Read(battery, "energy_" + name);
+            if (energy != null)
             {
-                return long.Parse(charge) / 1000;
+                return long.Parse(energy) / 1000;
             }
-            return long.Parse(Read(battery, "energy_" + name)) * 1000 / long.Parse(Read(battery, "voltage_min_design"));
+            return long.Parse(Read(battery, "charge_" + name)) * long.Parse(Read(battery, "voltage_min_design")) / 1000000000;
         }
 
         private static string Read(string folder, string name)

@@ -31,6 +31,7 @@ namespace LordaRix.Tests
         [Fact]
         public void BatteryTestReadsEachBatteryThenStartsTheBatteryCheck()
         {
+            // laptop batteries of 45.6 Wh (4 Ah at 11.4 V) and 50 Wh: capacities above 32767 mWh
             using (var machine = DiagnosticsMachine(("BAT0", "charge", 4000000, 3480000), ("BAT1", "energy", 50000000, 40000000)))
             {
                 machine.Run("/launchhphwdiagbatterytest");

@@ -3458,7 +3458,7 @@ namespace LordaRix
                             string designcapacity = xmlDoc.GetElementsByTagName("DesignCapacity")[0].InnerText;
                             string lastfullchargecapacity = xmlDoc.GetElementsByTagName("LastFullChargeCapacity")[0].InnerText;
                             string ctlabel = xmlDoc.GetElementsByTagName("CTLabel")[0].InnerText;
-                            int capacity = Convert.ToInt16(lastfullchargecapacity) * 100 / Convert.ToInt16(designcapacity);
+                            int capacity = Convert.ToInt32(lastfullchargecapacity) * 100 / Convert.ToInt32(designcapacity);
                             string serialNumber = xmlDoc.GetElementsByTagName("SerialNumber")[0].InnerText;
                             DebugLog.LogDebugMessage("Battery" + (i + 1) + " : " + ctlabel + "," + capacity.ToString() + "%," + serialNumber, DebugLog.IndentType.None);
                             batterycapacity.Add(ctlabel, new CapacityInfo()
