@@ -49,8 +49,8 @@ namespace LordaRix.Tests
             using (var machine = DiagnosticsMachine(("BAT0", "charge", 4000000, 3000000)))
             using (var noBattery = DiagnosticsMachine())
             {
-                // HPSA 8 keeps the utilities library in Shared\Net4.5
-                machine.SetValue(HKLM, @"SOFTWARE\Velvito-Calmelix\HPActiveSupport", "Version", "8.1.2.3");
+                // HPSA 8 and later (here 10) keep the utilities library in Shared\Net4.5
+                machine.SetValue(HKLM, @"SOFTWARE\Velvito-Calmelix\HPActiveSupport", "Version", "10.1.2.3");
                 string programFiles = machine.Environment["ProgramFiles(x86)"];
                 File.Move(programFiles + @"\HP\Shared\Interop.hputilsLib.dll", programFiles + @"\HP\Shared\Net4.5\Interop.hputilsLib.dll");
 

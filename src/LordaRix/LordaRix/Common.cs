@@ -387,7 +387,7 @@ namespace LordaRix
                     using (var key = Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSA_HKLM))
                     {
                         var ver = (string)key.GetValue("Version", "0.0");
-                        int major = Convert.ToInt32(ver.Substring(0, 1));
+                        int major = Convert.ToInt32(ver.Split('.')[0]);
                         if (major > 7)
                             return true;
                         return false;
@@ -532,7 +532,7 @@ namespace LordaRix
                 {
                     try
                     {
-                        major = Convert.ToInt32(ver.Substring(0, 1));
+                        major = Convert.ToInt32(ver.Split('.')[0]);
                     }
                     catch
                     {
