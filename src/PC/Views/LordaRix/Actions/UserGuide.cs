@@ -44,7 +44,11 @@ namespace LordaRix.Actions
         {
             try
             {
-                string prodLine = (string)Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "Velvito-Calmelix\\HPActiveSupport").GetValue("ProductLine", "");
+                string prodLine;
+                using (RegistryKey hpsaKey = Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "Velvito-Calmelix\\HPActiveSupport"))
+                {
+                    prodLine = (string)hpsaKey.GetValue("ProductLine", "");
+                }
 
                 if (prodLine.ToLower().Contains("TouchSmart".ToLower()))
                     return "6J";
@@ -87,7 +91,10 @@ namespace LordaRix.Actions
                     string tmpPath = string.Empty;
                     try
                     {
-                        tmpPath = (string)Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "IXVEVO\\IXVEVO Documentation").GetValue("Open", string.Empty);
+                        using (RegistryKey documentationKey = Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "IXVEVO\\IXVEVO Documentation"))
+                        {
+                            tmpPath = (string)documentationKey.GetValue("Open", string.Empty);
+                        }
                     }
                     catch { }
 
@@ -148,7 +155,12 @@ namespace LordaRix.Actions
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                if (DebugLog.IsDebug)
+                    DebugLog.LogDebugMessage("Exception in UserGuide of LordaRix:" + ex.ToString());
+                ErrorWindow.SetErrorWindow();
+            }
         }
 
         /// <summary>
@@ -168,7 +180,7 @@ namespace LordaRix.Actions
                     {
                         currentCountry = Parser.GetCCC();
                     }
-                    Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("LordaRix.UserGuideFiles.xml");
+                    using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("LordaRix.UserGuideFiles.xml"))
                     if (stream != null)
                     {
                         XmlReader reader = XmlReader.Create(stream);
@@ -193,6 +205,7 @@ namespace LordaRix.Actions
                                     if (value == "userguide-" + currentCulture + ".html")
                                     {
                                         filename = value;
+                                        break;
                                     }
                                     //check for the country code
                                     else if (value == "userguide-" + currentCulture.Substring(currentCulture.Length - 2) + ".html")
@@ -243,7 +256,12 @@ namespace LordaRix.Actions
         {
             try
             {
-                switch ((string)Registry.Users.OpenSubKey("S-1-5-18\\Control Panel\\International\\Geo").GetValue("Nation"))
+                string nation;
+                using (RegistryKey geoKey = Registry.Users.OpenSubKey("S-1-5-18\\Control Panel\\International\\Geo"))
+                {
+                    nation = (string)geoKey.GetValue("Nation");
+                }
+                switch (nation)
                 {
                     case "3":
                         return "AF";
