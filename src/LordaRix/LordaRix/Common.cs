@@ -70,7 +70,10 @@ namespace LordaRix
 
                 try
                 {
-                    return (string)Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSA_HKLM).GetValue("Path", PF);
+                    using (var key = Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSA_HKLM))
+                    {
+                        return (string)key.GetValue("Path", PF);
+                    }
                 }
                 catch
                 {
@@ -102,7 +105,11 @@ namespace LordaRix
 
                 try
                 {
-                    string language = Registry.LocalMachine.CreateSubKey(ConstantPaths.HPHC_HKLM).GetValue("Lang", "").ToString();
+                    string language;
+                    using (var key = Registry.LocalMachine.CreateSubKey(ConstantPaths.HPHC_HKLM))
+                    {
+                        language = key.GetValue("Lang", "").ToString();
+                    }
                     Regex rgx = new Regex("[a-zA-Z0-9]{2}-[a-zA-Z0-9]{2}");
                     if ((language.Length != 5) || !rgx.IsMatch(language))
                         language = UILanguageFromThread;
@@ -118,7 +125,11 @@ namespace LordaRix
             {
                 try
                 {
-                    string language = (string)Registry.LocalMachine.OpenSubKey(ConstantPaths.HPHC_HKLM).GetValue("test_lang", "False");
+                    string language;
+                    using (var key = Registry.LocalMachine.OpenSubKey(ConstantPaths.HPHC_HKLM))
+                    {
+                        language = (string)key.GetValue("test_lang", "False");
+                    }
                     Regex rgx = new Regex("[a-zA-Z0-9]{2}-[a-zA-Z0-9]{2}");
                     if ((language.Length != 5) || !rgx.IsMatch(language))
                         return "False";
@@ -649,10 +660,13 @@ namespace LordaRix
                 string usr = "";
                 ManagementScope ms = new ManagementScope(@"\\.");
                 ObjectQuery oq = new ObjectQuery("SELECT * FROM Win32_ComputerSystem");
-                ManagementObjectSearcher mos = new ManagementObjectSearcher(ms, oq);
-                foreach (ManagementObject mo in mos.Get())
+                using (ManagementObjectSearcher mos = new ManagementObjectSearcher(ms, oq))
+                using (ManagementObjectCollection users = mos.Get())
                 {
-                    usr = mo["UserName"].ToString();
+                    foreach (ManagementObject mo in users)
+                    {
+                        usr = mo["UserName"].ToString();
+                    }
                 }
                 return usr.Substring(usr.LastIndexOf('\\') + 1);
             }
@@ -880,15 +894,17 @@ namespace LordaRix
         public static IDictionary<string, string> GetDiskStatus()
         {
             Dictionary<string, string> dictry = new Dictionary<string, string>();
-            ManagementObjectSearcher driveSearch = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Diskdrive");
-            int Dnum = 1;
-            foreach (ManagementObject dDrive in driveSearch.Get())
+            using (ManagementObjectSearcher driveSearch = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Diskdrive"))
             {
-                if (Dnum > 2)
-                    break;
-                String DriveStatus = dDrive["Status"].ToString().Trim();
-                dictry.Add("Disk" + Dnum.ToString(), DriveStatus);
-                Dnum++;
+                int Dnum = 1;
+                foreach (ManagementObject dDrive in driveSearch.Get())
+                {
+                    if (Dnum > 2)
+                        break;
+                    String DriveStatus = dDrive["Status"].ToString().Trim();
+                    dictry.Add("Disk" + Dnum.ToString(), DriveStatus);
+                    Dnum++;
+                }
             }
             return dictry;
         }

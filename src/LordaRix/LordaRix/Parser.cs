@@ -2108,7 +2108,10 @@ namespace LordaRix
                             DebugLog.LogDebugMessage("security center does not contains ANTIVIRUS, so return directly", DebugLog.IndentType.None);
                             return;
                         }
-                        SetNoAVKey( Registry.LocalMachine.OpenSubKey(Devices_HKLM, true));
+                        using (RegistryKey devicesKey = Registry.LocalMachine.OpenSubKey(Devices_HKLM, true))
+                        {
+                            SetNoAVKey(devicesKey);
+                        }
                     }
                     catch (Exception e)
                     {
@@ -2965,14 +2968,16 @@ namespace LordaRix
                                 bool isNotResponding = false;
                                 try
                                 {
-                                    Ping ping = new Ping();
-                                    if (ping.Send(printerLocation, 3000).Status == IPStatus.Success)
+                                    using (Ping ping = new Ping())
                                     {
-                                        Process.Start("http://" + printerLocation);
-                                    }
-                                    else
-                                    {
-                                        isNotResponding = true;
+                                        if (ping.Send(printerLocation, 3000).Status == IPStatus.Success)
+                                        {
+                                            Process.Start("http://" + printerLocation);
+                                        }
+                                        else
+                                        {
+                                            isNotResponding = true;
+                                        }
                                     }
                                 }
                                 catch
