@@ -19,9 +19,9 @@ namespace LordaRix
 
         private const string RegionName = "us-west-2";
         private const string ServiceName = "apigateway";
-        private const string ContentType = "application/json";
+        private const string ContentType = "application/json; charset=utf-8";
         private const string Algorithm = "AWS4-HMAC-SHA256";
-        private const string SignedHeaders = "content-type;host;x-amz-date;x-api-key";
+        private const string SignedHeaders = "content-length;content-type;host;x-amz-date;x-api-key";
         private static string webHost = "api.service.example";
         private static string ContentLength;
 
@@ -94,10 +94,11 @@ namespace LordaRix
             try
             {
                 var hashedRequestPayload = CreateRequestPayload(requestData);
-                ContentLength = requestData.Length.ToString();
+                ContentLength = Encoding.UTF8.GetByteCount(requestData).ToString();
 
                 //set web request header and send request
-                string requestDateTime = DateTime.UtcNow.ToString("yyyyMMddTHHmmss") + "Z";
+                var now = DateTime.UtcNow;
+                string requestDateTime = now.ToString("yyyyMMddTHHmmss") + "Z";
                 string apiUri = "https://" + webHost + "/" + apiName;
 
                 string profileServiceUrl = GetTestProfileURL("ProfileServiceURL");
@@ -107,7 +108,7 @@ namespace LordaRix
                     webHost = profileServiceUrl;
                 }
 
-                var authHeader = Sign(hashedRequestPayload, "POST", apiName, "", webHost);
+                var authHeader = Sign(hashedRequestPayload, "POST", apiName, "", webHost, now);
 
                 var webRequest = WebRequest.Create(apiUri) as HttpWebRequest;
                 webRequest.ServerCertificateValidationCallback = webRequest.ServerCertificateValidationCallback
@@ -185,11 +186,11 @@ namespace LordaRix
             string requestMethod,
             string apiName,
             string canonicalQueryString,
-            string Host)
+            string Host,
+            DateTime now)
         {
             try
             {
-                var now = DateTime.UtcNow;
                 var token = "";
                 var dateStamp = now.ToString("yyyyMMdd");
                 var requestDateTime = now.ToString("yyyyMMddTHHmmss") + "Z";
@@ -220,7 +221,7 @@ namespace LordaRix
                 // Task 1: Create a Canonical Request For Signature Version 4
                 var canonicalRequest = 
                     requestMethod + "\n" + 
-                    apiName +"\n" +
+                    "/" + apiName +"\n" +
                     canonicalQueryString + "\n" + 
                     canonicalHeaders + "\n" + 
                     SignedHeaders + "\n" + 

@@ -2,9 +2,11 @@
 """Stand-in for the profile web service that LordaRix posts contact information and PC state to.
 
 Serves POST /SetStateData over HTTPS on localhost. A request is accepted when its x-api-key header is the
-service's api key and its x-amz-content-sha256 header is the SHA-256 of its body; the CacheDetails of an
-accepted request is kept as <store>/<SessionId>.json and answered with {"FaultItemList": []}, a request
-without SessionId with a Fault. Prints "listening on localhost:<port>" once it serves (port 0: a free one).
+service's api key, its x-amz-content-sha256 header is the SHA-256 of its body and its Authorization header
+carries the AWS Signature Version 4 of the request as received (method, path, the headers it names, body;
+LordaRix's credential names no access key, so the secret key is empty); the CacheDetails of an accepted
+request is kept as <store>/<SessionId>.json and answered with {"FaultItemList": []}, a request without
+SessionId with a Fault. Prints "listening on localhost:<port>" once it serves (port 0: a free one).
 
     profile_service.py --cert cert.pem --key key.pem --api-key KEY --store DIR [--port 8443]
 """
@@ -17,6 +19,10 @@ import os
 import re
 import ssl
 import sys
+
+
+def hmac_sha256(key, text):
+    return hmac.new(key, text.encode("utf-8"), hashlib.sha256).digest()
 
 
 def fault(status_text, return_code):
@@ -33,6 +39,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
             return self.answer(403, {"message": "Forbidden"})
         if self.headers.get("x-amz-content-sha256", "") != hashlib.sha256(body).hexdigest():
             return self.answer(400, fault("x-amz-content-sha256 is not the SHA-256 of the body", "400"))
+        if not self.signature_matches(body):
+            return self.answer(403, {"message": "The request signature does not match the signature the service computed"})
         try:
             details = json.loads(body.decode("utf-8"))["CacheDetails"]
         except (ValueError, KeyError, TypeError):
@@ -47,6 +55,21 @@ class Handler(http.server.BaseHTTPRequestHandler):
             json.dump(details, stored, ensure_ascii=False)
         os.replace(path + ".tmp", path)
         self.answer(200, {"FaultItemList": []})
+
+    def signature_matches(self, body):
+        authorization = re.fullmatch(r"AWS4-HMAC-SHA256 Credential=[^/]*/(\d{8})/([^/]+)/([^/]+)/aws4_request, "
+                                     r"SignedHeaders=([a-z0-9;-]+), Signature=([0-9a-f]{64})", self.headers.get("Authorization", ""))
+        if not authorization:
+            return False
+        date, region, service, signed_headers, signature = authorization.groups()
+        headers = "".join(name + ":" + " ".join(self.headers.get(name, "").split()) + "\n" for name in signed_headers.split(";"))
+        request = "\n".join([self.command, self.path, "", headers, signed_headers, hashlib.sha256(body).hexdigest()])
+        scope = "/".join([date, region, service, "aws4_request"])
+        text = "\n".join(["AWS4-HMAC-SHA256", self.headers.get("x-amz-date", ""), scope, hashlib.sha256(request.encode("utf-8")).hexdigest()])
+        key = b"AWS4"
+        for part in (date, region, service, "aws4_request"):
+            key = hmac_sha256(key, part)
+        return hmac.compare_digest(hmac_sha256(key, text).hex(), signature)
 
     def answer(self, status, content):
         data = json.dumps(content).encode("utf-8")
