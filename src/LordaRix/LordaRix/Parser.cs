@@ -3411,19 +3411,19 @@ namespace LordaRix
                 bool dllExisted = true;
                 string programFilesPath = Common.GetProgramFilesPath();
 
-                string hpshared_nezon = "";
+                string hpshared_net45 = "";
                 if (Common.IsHPSA8OrLater)
                 {
-                    hpshared_nezon = "\\Net4.5";
+                    hpshared_net45 = "\\Net4.5";
                 }
 
-                if (File.Exists(programFilesPath + @"\HP" + @"\Shared" + hpshared_nezon + @"\Interop.hputilsLib.dll"))
+                if (File.Exists(programFilesPath + @"\HP" + @"\Shared" + hpshared_net45 + @"\Interop.hputilsLib.dll"))
                 {
-                    programFilesPath = programFilesPath + @"\HP" + @"\Shared" + hpshared_nezon + @"\Interop.hputilsLib.dll";
+                    programFilesPath = programFilesPath + @"\HP" + @"\Shared" + hpshared_net45 + @"\Interop.hputilsLib.dll";
                 }
-                else if (File.Exists(programFilesPath + @"\Hewlett-Packard" + @"\Shared" + hpshared_nezon + @"\Interop.hputilsLib.dll"))
+                else if (File.Exists(programFilesPath + @"\Hewlett-Packard" + @"\Shared" + hpshared_net45 + @"\Interop.hputilsLib.dll"))
                 {
-                    programFilesPath = programFilesPath + @"\Hewlett-Packard" + @"\Shared" + hpshared_nezon + @"\Interop.hputilsLib.dll";
+                    programFilesPath = programFilesPath + @"\Hewlett-Packard" + @"\Shared" + hpshared_net45 + @"\Interop.hputilsLib.dll";
                 }
                 else
                 {
