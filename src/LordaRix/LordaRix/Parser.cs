@@ -796,13 +796,13 @@ namespace LordaRix
 
         private static IList<Event> GetPreviousEvents(string previousEvents)
         {
-            IList<Event> devices = new List<Event>();
+            IList<Event> events = new List<Event>();
             if (!string.IsNullOrEmpty(previousEvents))
             {
                 previousEvents = previousEvents.Replace(@"^", ",");
-                devices = (SerializeUtil.Deserialize<BatteryHDDEvents>(previousEvents)).Events;
+                events = (SerializeUtil.Deserialize<BatteryHDDEvents>(previousEvents)).Events;
             }
-            return devices;
+            return events;
         }
         private static void ParseCeementLogForTest(string dateTime)
         {
@@ -1187,9 +1187,9 @@ namespace LordaRix
                                 });
                             }
                         }
-                        BatteryHDDEvents batteryHDDEvents1 = new BatteryHDDEvents();
-                        batteryHDDEvents1.Events = eventList;
-                        var eventData = SerializeUtil.Serialize(batteryHDDEvents1);
+                        BatteryHDDEvents batteryHDDEvents = new BatteryHDDEvents();
+                        batteryHDDEvents.Events = eventList;
+                        var eventData = SerializeUtil.Serialize(batteryHDDEvents);
                         if (DebugLog.IsDebug)
                             DebugLog.LogDebugMessage(string.Format("final event data is:{0}", eventData), DebugLog.IndentType.None);
                         //write json file
@@ -1222,8 +1222,8 @@ namespace LordaRix
                                     eList.Add(currentEvent);
                                 }
                             }
-                            batteryHDDEvents1.Events = eList;
-                            eventData = SerializeUtil.Serialize(batteryHDDEvents1);
+                            batteryHDDEvents.Events = eList;
+                            eventData = SerializeUtil.Serialize(batteryHDDEvents);
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("event Data after distinct : " + eventData, DebugLog.IndentType.None);
                             //write json file
@@ -1599,22 +1599,22 @@ namespace LordaRix
                 {
                     DebugLog.LogDebugMessage("PC security health is good", DebugLog.IndentType.None);
 
-                    McAfeeAPI aa = new McAfeeAPI();
-                    McAfeeAPI.AVProduct[] bb = aa.GetAVProducts();
+                    McAfeeAPI mcAfeeAPI = new McAfeeAPI();
+                    McAfeeAPI.AVProduct[] aVProducts = mcAfeeAPI.GetAVProducts();
 
-                    foreach (McAfeeAPI.AVProduct avp in bb)
+                    foreach (McAfeeAPI.AVProduct avp in aVProducts)
                     {
                         DebugLog.LogDebugMessage("Status.ToString().ToLower()=" + avp.Status.ToString().ToLower(), DebugLog.IndentType.None);
                     }
 
                     if (DebugLog.IsDebug)
                     {
-                        DebugLog.LogDebugMessage("the count of aVProducts is: " + bb.Count(), DebugLog.IndentType.None);
+                        DebugLog.LogDebugMessage("the count of aVProducts is: " + aVProducts.Count(), DebugLog.IndentType.None);
                     }
 
-                    if (bb != null && bb.Count() > 0)
+                    if (aVProducts != null && aVProducts.Count() > 0)
                     {
-                        var tmp=bb.Where(e => e.Status.ToString().ToLower() == "on" || !e.Name.Contains("Windows Defender"));
+                        var tmp=aVProducts.Where(e => e.Status.ToString().ToLower() == "on" || !e.Name.Contains("Windows Defender"));
 
                         if (tmp != null && tmp.Count() > 0)
                         {
@@ -2855,10 +2855,10 @@ namespace LordaRix
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("Windiag run HPSFViewer.exe to show Solution_WinDiags.html", DebugLog.IndentType.None);
 
-                            string fullPathtoHPSFViewer = string.Empty;
+                            string fullPathtoSolutions = string.Empty;
                             try
                             {
-                                fullPathtoHPSFViewer = fullpath + "solutions" + "\\";
+                                fullPathtoSolutions = fullpath + "solutions" + "\\";
                             }
                             catch (Exception ex)
                             {
@@ -2889,7 +2889,7 @@ namespace LordaRix
                                 }
                             }
 
-                            string solutionFileName = fullPathtoHPSFViewer + SupportLocale + "\\" + "Solution_WinDiags.html";
+                            string solutionFileName = fullPathtoSolutions + SupportLocale + "\\" + "Solution_WinDiags.html";
                             if (File.Exists(solutionFileName))
                             {
                                 if (DebugLog.IsDebug)
@@ -3151,16 +3151,16 @@ namespace LordaRix
                                         LordaRix.Security.Validation.VerifyHPSignature(p, "velvito packard") ||
                                         LordaRix.Security.Validation.VerifyHPSignature(p, "hp inc"))
                                     {
-                                        ProcessStartInfo psi1 = new ProcessStartInfo();
+                                        ProcessStartInfo startInfo = new ProcessStartInfo();
                                         if (isRecoveryMgr)
                                         {
-                                            psi1.Arguments = action;
+                                            startInfo.Arguments = action;
                                         }
-                                        psi1.FileName = p;
+                                        startInfo.FileName = p;
 
-                                        Process p1_ = new Process();
-                                        p1_.StartInfo = psi1;
-                                        p1_.Start();
+                                        Process process = new Process();
+                                        process.StartInfo = startInfo;
+                                        process.Start();
                                     }
                                 }
                                 catch
@@ -3198,16 +3198,16 @@ namespace LordaRix
                                         LordaRix.Security.Validation.VerifyHPSignature(exepath1, "velvito packard") ||
                                         LordaRix.Security.Validation.VerifyHPSignature(exepath1, "hp inc"))
                                     {
-                                        ProcessStartInfo psi1 = new ProcessStartInfo();
+                                        ProcessStartInfo startInfo = new ProcessStartInfo();
                                         if (!string.IsNullOrEmpty(Parser.serialNumber))
                                         {
-                                            psi1.Arguments = Parser.serialNumber;
+                                            startInfo.Arguments = Parser.serialNumber;
                                         }
-                                        psi1.FileName = exepath1;
+                                        startInfo.FileName = exepath1;
 
-                                        Process p1_ = new Process();
-                                        p1_.StartInfo = psi1;
-                                        p1_.Start();
+                                        Process process = new Process();
+                                        process.StartInfo = startInfo;
+                                        process.Start();
                                     }
                                 }
                                 catch

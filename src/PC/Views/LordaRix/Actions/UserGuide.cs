@@ -85,26 +85,26 @@ namespace LordaRix.Actions
 
                 if (!string.IsNullOrEmpty(InstallLocation))
                 {
-                    string s4 = "\\IXVEVO\\Documentation\\";
-                    string Executable = InstallLocation + s4;
-                    string s6 = Executable + "HpDocViewer.exe";
-                    string tmpPath = string.Empty;
+                    string documentationFolder = "\\IXVEVO\\Documentation\\";
+                    string documentationPath = InstallLocation + documentationFolder;
+                    string docViewerPath = documentationPath + "HpDocViewer.exe";
+                    string registeredViewerPath = string.Empty;
                     try
                     {
                         using (RegistryKey documentationKey = Registry.LocalMachine.OpenSubKey("Software\\" + Common.Set64BitPath() + "IXVEVO\\IXVEVO Documentation"))
                         {
-                            tmpPath = (string)documentationKey.GetValue("Open", string.Empty);
+                            registeredViewerPath = (string)documentationKey.GetValue("Open", string.Empty);
                         }
                     }
                     catch { }
 
-                    if (!string.IsNullOrEmpty(tmpPath) && File.Exists(tmpPath))
+                    if (!string.IsNullOrEmpty(registeredViewerPath) && File.Exists(registeredViewerPath))
                     {
                         ProcessStartInfo processStart = new ProcessStartInfo();
-                        processStart.FileName = tmpPath;
+                        processStart.FileName = registeredViewerPath;
                         try
                         {
-                            processStart.WorkingDirectory = tmpPath.Substring(0, tmpPath.LastIndexOf('\\') + 1);
+                            processStart.WorkingDirectory = registeredViewerPath.Substring(0, registeredViewerPath.LastIndexOf('\\') + 1);
                         }
                         catch { }
                         ProcessLauncherHelper.LaunchProcess(processStart);
@@ -118,22 +118,22 @@ namespace LordaRix.Actions
                         }
                         catch { }
 
-                        if (File.Exists(s6))
+                        if (File.Exists(docViewerPath))
                         {
-                            ProcessLauncherHelper.LaunchProcess(new ProcessStartInfo { FileName = s6, WorkingDirectory = Executable });
+                            ProcessLauncherHelper.LaunchProcess(new ProcessStartInfo { FileName = docViewerPath, WorkingDirectory = documentationPath });
                             return;
                         }
                         else if (!string.IsNullOrEmpty(pLvalue) && (pLvalue == "6J" || pLvalue == "7F" || pLvalue == "5X"))
                         {
-                            string s11 = "C:\\swsetup\\IXVEVO Documentation\\launchdoc.lnk";
-                            string s12 = "C:\\hp\\documentation\\launchdoc.lnk";
-                            if (File.Exists(s11))
+                            string swsetupLaunchDoc = "C:\\swsetup\\IXVEVO Documentation\\launchdoc.lnk";
+                            string hpLaunchDoc = "C:\\hp\\documentation\\launchdoc.lnk";
+                            if (File.Exists(swsetupLaunchDoc))
                             {
-                                ProcessLauncherHelper.LaunchProcess(new ProcessStartInfo { FileName = s11 });
+                                ProcessLauncherHelper.LaunchProcess(new ProcessStartInfo { FileName = swsetupLaunchDoc });
                             }
-                            else if (File.Exists(s12))
+                            else if (File.Exists(hpLaunchDoc))
                             {
-                                ProcessLauncherHelper.LaunchProcess(new ProcessStartInfo { FileName = s12 });
+                                ProcessLauncherHelper.LaunchProcess(new ProcessStartInfo { FileName = hpLaunchDoc });
                             }
                             else if (Directory.Exists(GetProgramFilesPath() + "\\IXVEVO\\Documentation\\platform_guides\\languages"))
                             {
