@@ -576,7 +576,7 @@ namespace LordaRix
                     {
                         foreach (ManagementBaseObject obj in mos.Get())
                         {
-                            productNumber = ((ManagementObject)obj)["SystemSKU"].ToString();
+                            productNumber = obj["SystemSKU"].ToString();
                         }
                     }
                 }

@@ -148,7 +148,7 @@ namespace LordaRix
                 {
                     for (int i = 0; i < args.Length; i++)
                     {
-                        string arg = args[i].ToString();
+                        string arg = args[i];
                         if (arg.ToLowerInvariant().Contains("/Search=".ToLowerInvariant()))
                         {
                             search = arg.ToLowerInvariant().Substring(8);
@@ -194,12 +194,12 @@ namespace LordaRix
 
                     if (DebugLog.IsDebug)
                     {
-                        DebugLog.LogDebugMessage("The search value is:" + search.ToString(), DebugLog.IndentType.None);
+                        DebugLog.LogDebugMessage("The search value is:" + search, DebugLog.IndentType.None);
                     }
 
                     for (int i = 0; i < args.Length; i++)
                     {
-                        string arg = args[i].ToString();
+                        string arg = args[i];
                         if (arg.ToLowerInvariant().Contains("/UseCCC".ToLowerInvariant())
                             || arg.ToLowerInvariant().Contains("UseCCC=true".ToLowerInvariant()))
                         {
@@ -215,7 +215,7 @@ namespace LordaRix
 
                     for (int i = 0; i < args.Length; i++)
                     {
-                        string arg = args[i].ToString();
+                        string arg = args[i];
                         if (arg.ToLowerInvariant().Contains("/StateData".ToLowerInvariant())
                             || arg.ToLowerInvariant().Contains("StateData=true".ToLowerInvariant()))
                         {
@@ -231,7 +231,7 @@ namespace LordaRix
 
                     for (int i = 0; i < args.Length; i++)
                     {
-                        string arg = args[i].ToString();
+                        string arg = args[i];
                         if (arg.ToLowerInvariant().Contains("/Sn".ToLowerInvariant())
                            || arg.ToLowerInvariant().Contains("Sn=true".ToLowerInvariant()))
                         {
@@ -245,7 +245,7 @@ namespace LordaRix
                     }
                     for (int i = 0; i < args.Length; i++)
                     {
-                        string arg = args[i].ToString();
+                        string arg = args[i];
                         if (arg.ToLowerInvariant().Contains("/Ci".ToLowerInvariant())
                            || arg.ToLowerInvariant().Contains("Ci=true".ToLowerInvariant()))
                         {
@@ -900,7 +900,7 @@ namespace LordaRix
                             if (!(0 <= resultCode && resultCode <= 4))
                             {
                                 batteryResult = true;
-                                var errorId = null as string;
+                                string errorId = null;
                                 var instance = attribute["instance"];
                                 if ((32 <= resultCode && resultCode <= 36) || (48 <= resultCode && resultCode <= 52))
                                 {
@@ -915,7 +915,7 @@ namespace LordaRix
                                     var componentSN = attribute["SerialNumber"];
                                     var val = Convert.ToInt32(attribute["ResultCode"].Replace("h", ""), 16);
                                     value = val.ToString();
-                                    var index = 0.ToString();
+                                    var index = "0";
                                     eventList.Add(new Event
                                     {
                                         Category = category,
@@ -1171,17 +1171,13 @@ namespace LordaRix
                                         break;
                                     }
                                 }
-                                var eventDate = e.EventDate;
-                                var value = "0";
-                                var errorId = "0";
-                                var failureId = "0";
                                 eventList.Add(new Event
                                 {
                                     Category = category,
-                                    Value = value,
-                                    EventDate = eventDate,
-                                    ErrorId = errorId,
-                                    FailureId = failureId,
+                                    Value = "0",
+                                    EventDate = e.EventDate,
+                                    ErrorId = "0",
+                                    FailureId = "0",
                                     ComponentSN = componentSN,
                                     Index = diskIndex
                                 });
@@ -1355,8 +1351,7 @@ namespace LordaRix
         }
         private static bool IsExistHDWExe()
         {
-            var isExist = File.Exists(Common.ProgramDataPath() + "\\Microsoft\\Windows\\Start Menu\\Programs\\HP Help and Support\\HP PC Hardware Diagnostics Windows.lnk");
-            return isExist;
+            return File.Exists(Common.ProgramDataPath() + "\\Microsoft\\Windows\\Start Menu\\Programs\\HP Help and Support\\HP PC Hardware Diagnostics Windows.lnk");
         }
 
         static bool check_LC_CC()
@@ -1970,7 +1965,7 @@ namespace LordaRix
                             key.SetValue("IsWindiagExist", "true");
 
                             FileVersionInfo finf1 = FileVersionInfo.GetVersionInfo(Common.GetShortcutTarget(Windiags));
-                            var windiagWin32Version = finf1.ProductVersion.ToString();
+                            var windiagWin32Version = finf1.ProductVersion;
 
                             key.SetValue("WindiagVersion", windiagWin32Version);
                         }
@@ -2414,8 +2409,7 @@ namespace LordaRix
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("Begin Run Hdd Test", DebugLog.IndentType.None);
                             IsExistHDWiags();
-                            var runTestTime = DateTime.Now;
-                            var TestTime = runTestTime.ToUniversalTime();
+                            var TestTime = DateTime.Now.ToUniversalTime();
                             string t1 = TestTime.Year + "-" + TestTime.Month.ToString("D2") + "-" + TestTime.Day.ToString("D2") + "T" + TestTime.Hour.ToString("D2") + ":" + TestTime.Minute.ToString("D2") + ":" + TestTime.Second.ToString("D2") + ".000000000Z";
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("the running test time is:" + t1, DebugLog.IndentType.None);
@@ -2511,8 +2505,7 @@ namespace LordaRix
 
                             var isNeedRunBatteryTest = batterycapacity != null && batterycapacity.Count() > 0;
 
-                            var runTestTime = DateTime.Now;
-                            var TestTime = runTestTime.ToUniversalTime();
+                            var TestTime = DateTime.Now.ToUniversalTime();
                             string t1 = TestTime.Year + "-" + TestTime.Month.ToString("D2") + "-" + TestTime.Day.ToString("D2") + "T" + TestTime.Hour.ToString("D2") + ":" + TestTime.Minute.ToString("D2") + ":" + TestTime.Second.ToString("D2") + ".000000000Z";
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("the running test time is:" + t1, DebugLog.IndentType.None);
@@ -2615,8 +2608,7 @@ namespace LordaRix
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("Begin Run Battery and Hdd Test", DebugLog.IndentType.None);
 
-                            var runTestTime = DateTime.Now;
-                            var TestTime = runTestTime.ToUniversalTime();
+                            var TestTime = DateTime.Now.ToUniversalTime();
                             string t1 = TestTime.Year + "-" + TestTime.Month.ToString("D2") + "-" + TestTime.Day.ToString("D2") + "T" + TestTime.Hour.ToString("D2") + ":" + TestTime.Minute.ToString("D2") + ":" + TestTime.Second.ToString("D2") + ".000000000Z";
                             if (DebugLog.IsDebug)
                                 DebugLog.LogDebugMessage("the running test time is:" + t1, DebugLog.IndentType.None);
@@ -3389,7 +3381,7 @@ namespace LordaRix
                     foreach (KeyValuePair<string, CapacityInfo> capacityItem in capacities)
                     {
                         devices.SetValue("Bc" + batteryNum, capacityItem.Value.Capacity);
-                        devices.SetValue("Bc" + batteryNum + "Date", DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")).ToString());
+                        devices.SetValue("Bc" + batteryNum + "Date", DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")));
                         devices.SetValue("Battery" + batteryNum + "Sn", capacityItem.Value.SerialNumber);
                         batteryNum++;
                     }

@@ -200,7 +200,7 @@ namespace LordaRix.Actions
 
                                 foreach (XElement element in fileList)
                                 {
-                                    value = element.Value.ToString();
+                                    value = element.Value;
                                     //check for the entire language
                                     if (value == "userguide-" + currentCulture + ".html")
                                     {
@@ -221,7 +221,7 @@ namespace LordaRix.Actions
 
                                 if (string.IsNullOrEmpty(filename))
                                 {
-                                    filename = el.Element("DefaultFile").Value.ToString();
+                                    filename = el.Element("DefaultFile").Value;
                                 }
                                 isCountryFound = true;
                                 break;
