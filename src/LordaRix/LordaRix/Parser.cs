@@ -850,7 +850,7 @@ namespace LordaRix
                     batteryAttributes = EventRecords.GetBCROutAttributes(Common.ProgramDataPath() + "\\Velvito-Packard\\HP Support Framework\\Logs\\Application\\BatteryCheck\\BCROut.xml");
 
 
-                    //【兼容所有逻辑】：测试模式判定
+                    //测试模式判定
 
                     RegistryKey hostPcKey = Registry.LocalMachine.OpenSubKey(Devices_HKLM, true);
                     if (DebugLog.IsDebug)
