@@ -118,7 +118,7 @@ namespace LordaRix
                 webRequest.Proxy = WebRequest.DefaultWebProxy;
                 webRequest.Method = "POST";
                 webRequest.Timeout = 60000;
-                webRequest.ContentType = "application/json; charset=utf-8";
+                webRequest.ContentType = ContentType;
                 webRequest.Headers.Add("X-Amz-date", requestDateTime);
 
                 const string asmName = "IXVEVO.SupportFramework.ServiceManager";
